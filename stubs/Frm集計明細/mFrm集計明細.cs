@@ -45,8 +45,11 @@ namespace Frm集計明細 {
             gPara明細 = new typPara明細[21];
         }
 
-        protected override void OnShown(EventArgs e) {
-            base.OnShown(e);
+        // Shown は最初の表示だけなので、ShowDialog のたびに来る VisibleChanged で集計する
+        protected override void OnVisibleChanged(EventArgs e) {
+            base.OnVisibleChanged(e);
+            if (!Visible)
+                return;
             sub集計();
             Close();
         }

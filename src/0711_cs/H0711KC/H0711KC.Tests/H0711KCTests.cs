@@ -31,13 +31,18 @@ namespace H0711KC.Tests {
             }
         }
 
-        private static string Run(string strDate, int intHosei = 0) {
+        // subNext があれば、その結果を渡したあと同じ画面でもう一度押す
+        private static string Run(string strDate, int intHosei = 0, Action<string> subNext = null) {
             Assert.True(ModH0711KC_Main.Fnc初期処理());
             ModH0711KC_Main.gintIni棚卸補正 = intHosei;
             using (var frm = new mFrmH0711KC()) {
                 frm.Show();
                 frm.txtDate.Text = strDate;
                 frm.cmdExec.PerformClick();
+                if (subNext != null) {
+                    subNext(frm.lblMsg.Text);
+                    frm.cmdExec.PerformClick();
+                }
                 return frm.lblMsg.Text;
             }
         }
@@ -58,9 +63,7 @@ namespace H0711KC.Tests {
 
         [Fact]
         public void 同じ日の再実行は置き換えて倍にしない() {
-            Run("2026/11/30");
-            Scalar("UPDATE TNA_UPHIS SET KOSDATE = 0");
-            Assert.StartsWith("4 件", Run("2026/11/30"));
+            Assert.StartsWith("4 件", Run("2026/11/30", 0, strMsg => Scalar("UPDATE TNA_UPHIS SET KOSDATE = 0")));
 
             Assert.Equal("101/10/4901/5/880,101/40/9999/44/0,102/30/4902/5/88", Scalar(C_ZAITZ));
             Assert.Equal(2L, Scalar("SELECT count(*) FROM TNA_HIS"));
