@@ -8,6 +8,7 @@ using Xunit;
 namespace H0711KC.Tests {
     // Main と同じ初期処理のあと、画面に棚卸日を入れて実行ボタンを押す
     public class H0711KCTests {
+        private const string C_ZAITZ_NEW = "101/10/4901/5/880,101/40/9999/44/0,102/30/4902/5/88";
         private const string C_ZAITZ = "SELECT string_agg(TENPO || '/' || BUMON || '/' || JAN || '/' || TAKOSU || '/' || TAUKEIS, ',' ORDER BY TENPO, BUMON, JAN) FROM ZAITZ WHERE SDATE = 20261130";
 
         public H0711KCTests() {
@@ -52,7 +53,7 @@ namespace H0711KC.Tests {
             Assert.StartsWith("4 件", Run("2026/11/30"));
 
             // 棚卸店舗の TA_FLAG 4 以外の部門を置き換え、TA_FLAG 4 の前回在庫は残す
-            Assert.Equal("101/10/4901/5/880,101/40/9999/44/0,102/30/4902/5/88", Scalar(C_ZAITZ));
+            Assert.Equal(C_ZAITZ_NEW, Scalar(C_ZAITZ));
             Assert.Equal("101/1/H0711KC,102/1/H0711KC", Scalar("SELECT string_agg(CD || '/' || TNMTNO || '/' || PGMID, ',' ORDER BY CD) FROM TNA_HIS WHERE KAISYA = 1 AND TAN_DATE = 20261130"));
             Assert.Equal(6L, Scalar("SELECT count(*) FROM TNATZ_SV"));
             Assert.Equal("1/1/101/10/1/1,1/1/102/10/1/1,1/1/101/30/1/3,1/1/102/30/1/3",
@@ -65,7 +66,7 @@ namespace H0711KC.Tests {
         public void 同じ日の再実行は置き換えて倍にしない() {
             Assert.StartsWith("4 件", Run("2026/11/30", 0, strMsg => Scalar("UPDATE TNA_UPHIS SET KOSDATE = 0")));
 
-            Assert.Equal("101/10/4901/5/880,101/40/9999/44/0,102/30/4902/5/88", Scalar(C_ZAITZ));
+            Assert.Equal(C_ZAITZ_NEW, Scalar(C_ZAITZ));
             Assert.Equal(2L, Scalar("SELECT count(*) FROM TNA_HIS"));
             Assert.Equal(6L, Scalar("SELECT count(*) FROM TNATZ_SV"));
             Assert.Equal(4L, Scalar("SELECT count(*) FROM TANAKAN"));
@@ -93,18 +94,24 @@ namespace H0711KC.Tests {
             Assert.Equal(0L, Scalar("SELECT count(*) FROM TNA_UPHIS"));
         }
 
-        [Fact]
-        public void データベースエラーは取り消して次の実行を妨げない() {
-            Scalar("ALTER TABLE TNA_HIS RENAME TO TNA_HIS_OFF");
+        // 在庫書込の中（削除した前回在庫はロールバックで戻る）・バックアップ
+        [Theory]
+        [InlineData("TNA_HIS RENAME TO TNA_HIS_OFF", "TNA_HIS_OFF RENAME TO TNA_HIS", "101/10/9999/99/0,101/40/9999/44/0")]
+        [InlineData("TNATZ_SV RENAME TO TNATZ_SV_OFF", "TNATZ_SV_OFF RENAME TO TNATZ_SV", C_ZAITZ_NEW)]
+        public void データベースエラーは中止して同じ画面の次の実行を妨げない(string strBreak, string strRestore, string strZaitz) {
+            Scalar("ALTER TABLE " + strBreak);
             try {
-                Assert.StartsWith("データベースエラー", Run("2026/11/30"));
-                // 削除した前回在庫はロールバックで戻る
-                Assert.Equal("101/10/9999/99/0,101/40/9999/44/0", Scalar(C_ZAITZ));
+                Assert.StartsWith("4 件", Run("2026/11/30", 0, strMsg => {
+                    Scalar("ALTER TABLE " + strRestore);
+                    strRestore = null;
+                    Assert.StartsWith("データベースエラー", strMsg);
+                    Assert.Equal(strZaitz, Scalar(C_ZAITZ));
+                }));
             }
             finally {
-                Scalar("ALTER TABLE TNA_HIS_OFF RENAME TO TNA_HIS");
+                if (strRestore != null)
+                    Scalar("ALTER TABLE " + strRestore);
             }
-            Assert.StartsWith("4 件", Run("2026/11/30"));
         }
     }
 }

@@ -245,10 +245,12 @@ namespace H0711KC {
             var true_value = true;
 
             // バックアップテーブル（TNATZ_SV）から棚卸伝票データを削除
-            DelTNATZ_SV();
+            if (DelTNATZ_SV() < 0)
+                return false;
 
             // バックアップテーブル（TNATZ_SV）に棚卸伝票データをコピーする
-            SetTNATZ_SV();
+            if (SetTNATZ_SV() < 0)
+                return false;
 
             return true_value;
         }  // CopyTNATZToTNATZ_SV

@@ -60,7 +60,10 @@ namespace H0711KC {
             }
             mtrnOracle.Commit();
 
-            CopyTNATZToTNATZ_SV();
+            if (!CopyTNATZToTNATZ_SV()) {
+                sub結果表示("データベースエラーのため中止しました。");
+                return;
+            }
 
             if (!Fnc棚卸管理設定()) {
                 sub結果表示("データベースエラーのため中止しました。");
