@@ -94,10 +94,11 @@ namespace H0711KC.Tests {
             Assert.Equal(0L, Scalar("SELECT count(*) FROM TNA_UPHIS"));
         }
 
-        // 在庫書込の中（削除した前回在庫はロールバックで戻る）・バックアップ
+        // 在庫書込の中（削除した前回在庫はロールバックで戻る）・バックアップ・棚卸管理設定のチェック
         [Theory]
         [InlineData("TNA_HIS RENAME TO TNA_HIS_OFF", "TNA_HIS_OFF RENAME TO TNA_HIS", "101/10/9999/99/0,101/40/9999/44/0")]
         [InlineData("TNATZ_SV RENAME TO TNATZ_SV_OFF", "TNATZ_SV_OFF RENAME TO TNATZ_SV", C_ZAITZ_NEW)]
+        [InlineData("TNA_UPHIS RENAME TAISYO TO TAISYO_OFF", "TNA_UPHIS RENAME TAISYO_OFF TO TAISYO", C_ZAITZ_NEW)]
         public void データベースエラーは中止して同じ画面の次の実行を妨げない(string strBreak, string strRestore, string strZaitz) {
             Scalar("ALTER TABLE " + strBreak);
             try {
@@ -112,6 +113,16 @@ namespace H0711KC.Tests {
                 if (strRestore != null)
                     Scalar("ALTER TABLE " + strRestore);
             }
+        }
+
+        // 前回棚卸削除の中・棚卸管理設定の中で例外が出ても、トランザクション（と行ロック）を残さない
+        [Theory]
+        [InlineData("UPDATE TENPO SET TANA_FLAG = NULL WHERE TENPOCD = 103")]
+        [InlineData("UPDATE BUMON SET TY_FLAG = NULL WHERE BUMONCD = 30")]
+        public void 例外はトランザクションを残さない(string strSQL) {
+            Scalar(strSQL);
+            Assert.Throws<InvalidCastException>(() => Run("2026/11/30"));
+            Assert.Equal(0L, Scalar("SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND state LIKE 'idle in transaction%'"));
         }
     }
 }

@@ -234,6 +234,7 @@ namespace H0711KC {
                 mdrdMate.Close();
             }
             catch (Exception ex) {
+                mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNA_UPHISチェック処理にてエラー発生　SQL:" + strSQL);
                 resCd = -1;
             }

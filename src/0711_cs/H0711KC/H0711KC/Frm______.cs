@@ -52,22 +52,29 @@ namespace H0711KC {
                 return;
             }
 
-            // 前回棚卸削除・在庫書込・棚卸履歴セット
-            mtrnOracle = ModH0711KC_Main.mcnnMate.BeginTransaction();
-            if (!(Fnc前回棚卸削除() && Fnc棚卸在庫書込() && Fnc棚卸履歴セット())) {
-                sub結果表示("データベースエラーのため中止しました。");
-                return;
+            // 前回棚卸削除・在庫書込・棚卸履歴セット（例外のときは Dispose でロールバック）
+            using (mtrnOracle = ModH0711KC_Main.mcnnMate.BeginTransaction()) {
+                if (!(Fnc前回棚卸削除() && Fnc棚卸在庫書込() && Fnc棚卸履歴セット())) {
+                    sub結果表示("データベースエラーのため中止しました。");
+                    return;
+                }
+                mtrnOracle.Commit();
             }
-            mtrnOracle.Commit();
 
             if (!CopyTNATZToTNATZ_SV()) {
                 sub結果表示("データベースエラーのため中止しました。");
                 return;
             }
 
-            if (!Fnc棚卸管理設定()) {
-                sub結果表示("データベースエラーのため中止しました。");
-                return;
+            try {
+                if (!Fnc棚卸管理設定()) {
+                    sub結果表示("データベースエラーのため中止しました。");
+                    return;
+                }
+            }
+            finally {
+                // 例外のとき、棚卸管理設定のトランザクションをロールバック（完了済みなら何もしない）
+                mtrnOracle.Dispose();
             }
             sub結果表示(mdecRec_Cnt.ToString() + " 件の棚卸在庫を設定しました。");
         }
