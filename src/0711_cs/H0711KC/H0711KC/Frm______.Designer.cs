@@ -6,7 +6,7 @@ namespace H0711KC {
     public partial class mFrmH0711KC {
 
         private bool Fnc棚卸管理設定() {
-            var true_value = true;
+            var blnResult = true;
 
             mtrnOracle = ModH0711KC_Main.mcnnMate.BeginTransaction();
             {
@@ -15,26 +15,26 @@ namespace H0711KC {
                 withBlock.mintKAISYA = ModH0711KC_Main.gintIni会社;
                 withBlock.mintTENPO = ModH0711KC_Main.gintIni店舗;
                 withBlock.mintTNMTNO = ModH0711KC_Main.gintIni端末;
-                true_value = withBlock.FncTANAKAN_Delete();
+                blnResult = withBlock.FncTANAKAN_Delete();
             }
 
-            if (true_value) {
+            if (blnResult) {
                 foreach (System.Data.DataRow drEnum in ModH0711KC_Main.gdtbTenpo.Rows) {
-                    true_value = DelTNA_UPHIS(Conversions.ToInteger(drEnum["TENPOCD"]));
-                    if (!true_value) {
+                    blnResult = DelTNA_UPHIS(Conversions.ToInteger(drEnum["TENPOCD"]));
+                    if (!blnResult) {
                         break;
                     }
                 }
 
-                if (true_value) {
-                    true_value = true_value & Fnc棚卸管理_内容設定();
-                    if (true_value) {
+                if (blnResult) {
+                    blnResult = blnResult & Fnc棚卸管理_内容設定();
+                    if (blnResult) {
                         mtrnOracle.Commit();
                     }
                 }
             }
 
-            return true_value;
+            return blnResult;
         }  // Fnc棚卸管理設定
 
         private bool Fnc棚卸管理_内容設定() {
@@ -243,8 +243,6 @@ namespace H0711KC {
         }  // CheckTNA_UPHIS
 
         private bool CopyTNATZToTNATZ_SV() {
-            var true_value = true;
-
             // バックアップテーブル（TNATZ_SV）から棚卸伝票データを削除
             if (DelTNATZ_SV() < 0)
                 return false;
@@ -253,7 +251,7 @@ namespace H0711KC {
             if (SetTNATZ_SV() < 0)
                 return false;
 
-            return true_value;
+            return true;
         }  // CopyTNATZToTNATZ_SV
 
         /// <summary>
@@ -382,7 +380,6 @@ namespace H0711KC {
         }
 
         private bool Fnc棚卸履歴セット() {
-            bool true_value = true;
             int lngTan_date = Conversions.ToInteger(Strings.Replace(txtDate.Text, "/", "", 1));
 
             ModH0711KC_Main.gobjZaitz.mtrnOracle = mtrnOracle;
@@ -405,11 +402,10 @@ namespace H0711KC {
                     }
                 }
             }
-            return true_value;
+            return true;
         }
 
         private bool Fnc棚卸在庫取得_Main() {
-            bool True_value = true;
             System.Data.DataTable dtbWork;
             int lngHizuke = Conversions.ToInteger(Strings.Replace(txtDate.Text, "/", "", 1));
             string strSort_Code = " TENPO , BUMON , JAN , MKUBN ";
@@ -508,7 +504,7 @@ namespace H0711KC {
             ModH0711KC_Main.gdtbMain.Clear();
             ModH0711KC_Main.gdtbMain = dtbWork;
 
-            return True_value;
+            return true;
         }
 
         private void sub棚卸Data_To_dtbMain() {
