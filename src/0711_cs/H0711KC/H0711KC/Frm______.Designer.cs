@@ -110,7 +110,7 @@ namespace H0711KC {
                 ModH0711KC_Main.gobjCommDB.psbログ出力(ModH0711KC_Main.gstrPGMID + " TNA_UPHISのデータを削除しました。");
                 return true;
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNA_UPHISデータ削除処理にてエラー発生　SQL:" + strSQL);
                 return false;
@@ -146,7 +146,7 @@ namespace H0711KC {
                 ModH0711KC_Main.gobjCommDB.psbログ出力(ModH0711KC_Main.gstrPGMID + ",店舗ｺｰﾄﾞ:" + Conversions.ToString(intTenpo) + " 部門ｺｰﾄﾞ:" + Conversions.ToString(intBumon) + " をTNA_UPHISに登録しました。");
                 lngResCd = 0;
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNA_UPHIS設定処理にてエラー発生　SQL:" + strSQL);
                 lngResCd = -2;
@@ -233,7 +233,7 @@ namespace H0711KC {
 
                 mdrdMate.Close();
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNA_UPHISチェック処理にてエラー発生　SQL:" + strSQL);
                 resCd = -1;
@@ -285,7 +285,7 @@ namespace H0711KC {
                 ModH0711KC_Main.gobjCommDB.psbログ出力(ModH0711KC_Main.gstrPGMID + " TNATZ_SVのデータを削除しました。");
                 return 0;
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNATZ_SVデータ削除処理にてエラー発生　SQL:" + strSQL);
                 return -1;
@@ -325,7 +325,7 @@ namespace H0711KC {
 
                 lngResCd = 0;
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 mtrnOracle.Rollback();
                 ModH0711KC_Main.gobjCommDB.psbログ出力ERR(ModH0711KC_Main.gstrPGMID, " TNATZ_SV設定処理にてエラー発生　SQL:" + strSQL);
                 lngResCd = -1;
